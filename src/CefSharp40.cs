@@ -93,7 +93,7 @@ namespace Sage.Proxy.CefSharp
         /// </summary>
         static NativeTypes()
         {
-            var wfAssembly = Assembly.LoadWithPartialName("CefSharp.Winforms");
+            var wfAssembly = Assembly.LoadWithPartialName("CefSharp.WinForms");
             ChromiumWebBrowserType = wfAssembly.GetType("CefSharp.WinForms.ChromiumWebBrowser");
             CefSettingsType = wfAssembly.GetType("CefSharp.WinForms.CefSettings");
 
