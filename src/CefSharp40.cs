@@ -258,20 +258,24 @@ namespace Sage.Proxy.CefSharp.WinForms
         private event EventHandler<AddressChangedEventArgs> _AddressChanged;
 
         /// <summary>
-        /// Each add or remove also attaches or detaches the native handler, which forwards to every
-        /// subscriber of the private event.
+        /// The native handler is attached once, and detached when the last subscriber leaves; it
+        /// forwards to every subscriber of the private event.
         /// </summary>
         public event EventHandler<AddressChangedEventArgs> AddressChanged
         {
             add
             {
                 _AddressChanged += value;
+                _AddressChangedProxy.RemoveEventHandler(NativeObject, _AddressChangedDelegate);
                 _AddressChangedProxy.AddEventHandler(NativeObject, _AddressChangedDelegate);
             }
             remove
             {
-                _AddressChangedProxy.RemoveEventHandler(NativeObject, _AddressChangedDelegate);
                 _AddressChanged -= value;
+                if (_AddressChanged == null)
+                {
+                    _AddressChangedProxy.RemoveEventHandler(NativeObject, _AddressChangedDelegate);
+                }
             }
         }
 

@@ -90,6 +90,15 @@ namespace Sage.Proxy.CefSharp.Tests
             browser.AddressChanged -= handler;
             browser.Load("http://c.example/");
             Assert.Equal(2, seen.Count);
+
+            // Two subscribers each get an address once, and the one left keeps getting it.
+            browser.AddressChanged += handler;
+            browser.AddressChanged += (sender, args) => seen.Add("second " + args.Address);
+            browser.Load("http://d.example/");
+            browser.AddressChanged -= handler;
+            browser.Load("http://e.example/");
+            Assert.Equal(new[] {"http://d.example/", "second http://d.example/", "second http://e.example/"},
+                seen.GetRange(2, seen.Count - 2));
         }
     }
 }
