@@ -74,8 +74,7 @@ namespace Sage.Proxy.CefSharp
         {
             // The process handler argument is always null here; settings must wrap an instance
             // derived from the native settings base type.
-            var args = new object[] {settings.NativeObject, check, null};
-            _Initialize.Invoke(null, args);
+            _Initialize.Invoke(null, new object[] {settings.NativeObject, check, null});
         }
 
         public static void Shutdown()
@@ -237,8 +236,7 @@ namespace Sage.Proxy.CefSharp.WinForms
         /// </summary>
         private void _cefSharpEventAdapter<TArgs>(object sender, TArgs args)
         {
-            var ourEventArgs = new AddressChangedEventArgs(args);
-            _AddressChanged?.Invoke(this, ourEventArgs);
+            _AddressChanged?.Invoke(this, new AddressChangedEventArgs(args));
         }
 
         private Delegate GetHandlerFor(EventInfo eventInfo)
@@ -250,9 +248,8 @@ namespace Sage.Proxy.CefSharp.WinForms
             if (argsType == null) throw new ApplicationException("Couldn't get event args type from eventInfo.");
             var handlerMethod = genericHandlerMethod?.MakeGenericMethod(argsType);
             if (handlerMethod == null) throw new ApplicationException("Couldn't get handlerMethod from genericHandlerMethod.");
-            var func = typeof(EventHandler<>).MakeGenericType(argsType);
-            var del = Delegate.CreateDelegate(func, this, handlerMethod);
-            return del;
+            var handlerType = typeof(EventHandler<>).MakeGenericType(argsType);
+            return Delegate.CreateDelegate(handlerType, this, handlerMethod);
         }
 
         private event EventHandler<AddressChangedEventArgs> _AddressChanged;
